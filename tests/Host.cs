@@ -40,7 +40,46 @@ public class Host : IDisposable
 
     public string Text(string path)
     {
-        return Get(path).Content.ReadAsStringAsync().Result;
+        return Body(Get(path));
+    }
+
+    public static string Body(HttpResponseMessage response)
+    {
+        return response.Content.ReadAsStringAsync().Result;
+    }
+
+    public static string Type(HttpResponseMessage response)
+    {
+        return response.Content.Headers.ContentType.MediaType;
+    }
+
+    /// <summary>A CSV file as the admin uploads it: Shift_JIS, CRLF lines.</summary>
+    public static byte[] Csv(params string[] lines)
+    {
+        return Encoding.GetEncoding("Shift_JIS").GetBytes(string.Join("\r\n", lines) + "\r\n");
+    }
+
+    /// <summary>Sets clientPath in the program's conf/config.ini.</summary>
+    public static void ClientPath(string folder)
+    {
+        File.WriteAllText(Path.Combine(Folder, "conf", "config.ini"), "[Windows]\r\nclientPath=" + folder + "\r\n");
+    }
+
+    /// <summary>A new folder holding the agent as SetupAgent deploys it, set as clientPath.</summary>
+    public static string Deploy()
+    {
+        var folder = Util.FileUtil.GetTempPath();
+        Util.FileUtil.CopyDirectory(Path.Combine(Folder, "pcdata", "client"), Path.Combine(folder, "client"));
+        ClientPath(folder);
+        return folder;
+    }
+
+    /// <summary>Imports, checks and applies a PC list; the answer of ApplyPCList.</summary>
+    public string ApplyPCList(params string[] lines)
+    {
+        Post("ImportPCList", Csv(lines));
+        Get("CheckPCList");
+        return Type(Get("ApplyPCList"));
     }
 
     public void Dispose()

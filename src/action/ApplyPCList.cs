@@ -23,6 +23,8 @@ namespace jp.co.belnoria.impl.action
                 PCList pclist = new PCList();
                 if (pclist.Init(filepath))
                 {
+                    pclist.Save();
+
                     if (pclist.Common)
                     {
                         pclist.Save3();
