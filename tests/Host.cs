@@ -43,6 +43,12 @@ public class Host : IDisposable
         return Body(Get(path));
     }
 
+    /// <summary>The file of the last export, as the browser downloads it.</summary>
+    public string Download()
+    {
+        return Encoding.UTF8.GetString(Get("download").Content.ReadAsByteArrayAsync().Result).TrimStart('\uFEFF').Replace("\r\n", "\n");
+    }
+
     public static string Body(HttpResponseMessage response)
     {
         return response.Content.ReadAsStringAsync().Result;

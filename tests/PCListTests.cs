@@ -9,7 +9,7 @@ using Xunit;
 [Collection("server")]
 public class PCListTests
 {
-    static readonly string[] TwoPCs =
+    internal static readonly string[] TwoPCs =
     {
         "シリアル番号,IPアドレス有線,DHCP有線,コンピューター名,DNSサーバー[Primary],DNSサーバー[Secondary]",
         "SN001,192.168.0.10,no,PC-A,10.0.0.1,10.0.0.2",
@@ -22,7 +22,7 @@ public class PCListTests
         _host = host;
     }
 
-    static string DataFile(string folder, string serial)
+    internal static string DataFile(string folder, string serial)
     {
         var hash = BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(serial))).Replace("-", "");
         return Path.Combine(folder, "client", "data", hash + ".xml");

@@ -1,0 +1,16 @@
+<?xml version="1.0" encoding="utf-8"?>
+<!-- A PC's data file as one line of the evidence CSV: its serial, computer name and the value of each
+     setting, in the order of the data file (the order of pcdata/items). -->
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
+  <xsl:output method="text" encoding="utf-8" />
+  <xsl:template match="/">
+    <xsl:value-of select="/Data/Serial" />
+    <xsl:text>,</xsl:text>
+    <xsl:value-of select="/Data/Inventory/ComputerName" />
+    <xsl:text>,</xsl:text>
+    <xsl:for-each select="/Data/Values/Value">
+      <xsl:value-of select="normalize-space(.)" />
+      <xsl:text>,</xsl:text>
+    </xsl:for-each>
+  </xsl:template>
+</xsl:stylesheet>
