@@ -4,7 +4,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
 
 namespace System.Management
 {
@@ -40,27 +40,11 @@ namespace System.Management
                 throw new NotSupportedException(_query);
             }
             var conf = Environment.GetEnvironmentVariable("SMB_CONF");
-            var shares = new List<ManagementObject>();
             if (string.IsNullOrEmpty(conf)) conf = "/etc/samba/smb.conf";
-            if (!File.Exists(conf)) return shares;
-
-            string name = null;
-            foreach (var raw in File.ReadAllLines(conf))
-            {
-                var line = raw.Trim();
-                if (line.StartsWith("[") && line.EndsWith("]"))
-                {
-                    name = line.Substring(1, line.Length - 2).Trim();
-                    continue;
-                }
-                var eq = line.IndexOf('=');
-                if (name != null && !name.Equals("global", StringComparison.OrdinalIgnoreCase) && eq > 0
-                    && line.Substring(0, eq).Trim().Equals("path", StringComparison.OrdinalIgnoreCase))
-                {
-                    shares.Add(new ManagementObject(new Dictionary<string, object> { { "Name", name }, { "Path", line.Substring(eq + 1).Trim() } }));
-                }
-            }
-            return shares;
+            return Util.Ini.Entries(conf)
+                .Where(e => !e.Item1.Equals("global", StringComparison.OrdinalIgnoreCase) && e.Item2.Equals("path", StringComparison.OrdinalIgnoreCase))
+                .Select(e => new ManagementObject(new Dictionary<string, object> { { "Name", e.Item1 }, { "Path", e.Item3 } }))
+                .ToList();
         }
 
         public void Dispose() { }

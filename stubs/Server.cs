@@ -101,6 +101,7 @@ public class Server
             }
         }
         ((HttpAction)module).Proceed(new RequestParser(request.QueryString, file), null, response);
+        if (file != null) File.Delete(file);
         var export = module as IExportAction;
         if (export != null)
         {

@@ -3,8 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
-using System.Text;
 using System.Xml;
 using System.Xml.Xsl;
 
@@ -73,28 +73,32 @@ namespace Util
         /// <summary>The value of key in [section]; empty for a missing file, section or key.</summary>
         public static string Read(string section, string key, string filename)
         {
-            string current = null;
-            try
+            var entry = Entries(filename).FirstOrDefault(e => string.Equals(e.Item1, section, StringComparison.OrdinalIgnoreCase)
+                && string.Equals(e.Item2, key, StringComparison.OrdinalIgnoreCase));
+            return entry == null ? string.Empty : entry.Item3;
+        }
+
+        /// <summary>The file's key = value lines with their section; none for a missing file.</summary>
+        internal static IEnumerable<Tuple<string, string, string>> Entries(string filename)
+        {
+            string[] lines;
+            try { lines = File.ReadAllLines(filename); }
+            catch (FileNotFoundException) { yield break; }
+            catch (DirectoryNotFoundException) { yield break; }
+            string section = null;
+            foreach (var raw in lines)
             {
-                foreach (var raw in File.ReadAllLines(filename))
+                var line = raw.Trim();
+                var eq = line.IndexOf('=');
+                if (line.StartsWith("[") && line.EndsWith("]"))
                 {
-                    var line = raw.Trim();
-                    if (line.StartsWith("[") && line.EndsWith("]"))
-                    {
-                        current = line.Substring(1, line.Length - 2).Trim();
-                        continue;
-                    }
-                    var eq = line.IndexOf('=');
-                    if (eq > 0 && string.Equals(current, section, StringComparison.OrdinalIgnoreCase)
-                        && string.Equals(line.Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return line.Substring(eq + 1).Trim();
-                    }
+                    section = line.Substring(1, line.Length - 2).Trim();
+                }
+                else if (eq > 0 && section != null)
+                {
+                    yield return Tuple.Create(section, line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
                 }
             }
-            catch (FileNotFoundException) { }
-            catch (DirectoryNotFoundException) { }
-            return string.Empty;
         }
     }
 
