@@ -75,6 +75,7 @@ public class PCListTests
         Assert.False(File.Exists(Pcdata("tmplist.csv")));
 
         Host.Deploy();
+        Assert.Equal("application/x-pclist-import-none", Host.Type(_host.Get("CheckPCList")));
         Assert.Equal("application/x-pclist-import-error-count", Host.Type(check(new[] { "シリアル番号,DHCP有線", "SN1,yes,x" })));
         answer = check(new[] { "シリアル番号,DHCP有線", "SN1,yes", "SN1,no" });
         Assert.Equal("application/x-pclist-import-error-duplicatekey", Host.Type(answer));
@@ -94,6 +95,7 @@ public class PCListTests
 
         answer = check(new[] { "シリアル番号,DHCP有線", ",yes", "SN1,no" });
         Assert.Equal("application/x-pclist-import-error-toomany", Host.Type(answer));
+        Assert.Equal("application/x-pclist-import-error", Host.Type(_host.Get("ApplyPCList")));
     }
 
     [Fact]
