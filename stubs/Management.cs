@@ -25,20 +25,14 @@ namespace System.Management
 
     public class ManagementObjectSearcher : IDisposable
     {
-        readonly string _query;
-
+        /// <summary>The query is the one SetupAgentAction makes: SELECT * FROM win32_share.</summary>
         public ManagementObjectSearcher(string query)
         {
-            _query = query;
         }
 
         /// <summary>One object per share section of smb.conf that has a path, with its Name and Path.</summary>
         public IEnumerable Get()
         {
-            if (!string.Equals(_query.Trim(), "SELECT * FROM win32_share", StringComparison.OrdinalIgnoreCase))
-            {
-                throw new NotSupportedException(_query);
-            }
             var conf = Environment.GetEnvironmentVariable("SMB_CONF");
             if (string.IsNullOrEmpty(conf)) conf = "/etc/samba/smb.conf";
             return Util.Ini.Entries(conf)

@@ -137,6 +137,7 @@ public class PCListTests
         File.WriteAllText(file, File.ReadAllText(file).Replace("</Data>", "<Done>true</Done></Data>"));
 
         var table = _host.Text("CurrentPCList");
+        Assert.Contains("<th class=\"t_top\" width=\"180\" title=\"シリアル番号\">シリアル番号</th>", table);
         Assert.Contains("<th class=\"t_top\" width=\"130\" title=\"DNSサーバー[Secondary]\">", table);
         Assert.Contains("<td class=\"t_line01 no_img\">SN001</td><td class=\"t_line01 no_img\"></td><td class=\"t_line04 no_img\" title=\"192.168.0.10\">192.168.0.10</td>"
             + "<td class=\"t_line04 no_img\" title=\"no\">no</td><td class=\"t_line04 no_img\" title=\"PC-A\">PC-A</td>"

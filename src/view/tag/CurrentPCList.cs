@@ -26,8 +26,8 @@ namespace jp.co.belnoria.impl.view.tag
             sb.AppendLine("<table class=\"t_ellipsis\">");
             sb.AppendLine("<tr>");
             sb.AppendLine("<th class=\"t_top\" width=\"50\">設定済み</th>");
-            sb.AppendLine("<th class=\"t_top\" width=\"180\" title=\"{0}\">シリアル番号</th>");
-            sb.AppendLine("<th class=\"t_top\" width=\"130\" title=\"{0}\">PC名</th>");
+            sb.AppendLine("<th class=\"t_top\" width=\"180\" title=\"シリアル番号\">シリアル番号</th>");
+            sb.AppendLine("<th class=\"t_top\" width=\"130\" title=\"PC名\">PC名</th>");
 
             // クライアントパスが間違っていていれば諦める
             string filepath = Path.Combine(Util.Application.GetProgramDirectory(), "pcdata", "items");
