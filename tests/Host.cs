@@ -59,6 +59,12 @@ public class Host : IDisposable
         return response.Content.Headers.ContentType.MediaType;
     }
 
+    /// <summary>A file of the program's pcdata folder.</summary>
+    public static string Pcdata(string name)
+    {
+        return Path.Combine(Folder, "pcdata", name);
+    }
+
     /// <summary>A CSV file as the admin uploads it: Shift_JIS, CRLF lines.</summary>
     public static byte[] Csv(params string[] lines)
     {

@@ -19,11 +19,6 @@ public class NetworkTests
         _host = host;
     }
 
-    static string Pcdata(string name)
-    {
-        return Path.Combine(Host.Folder, "pcdata", name);
-    }
-
     HttpResponseMessage Check(params string[] lines)
     {
         _host.Post("ImportNetworkConf", Host.Csv(lines));
@@ -35,7 +30,7 @@ public class NetworkTests
     {
         var csv = Host.Csv(TwoKeys);
         _host.Post("ImportNetworkConf", csv);
-        Assert.Equal(csv, File.ReadAllBytes(Pcdata("tmpnetwork.csv")));
+        Assert.Equal(csv, File.ReadAllBytes(Host.Pcdata("tmpnetwork.csv")));
     }
 
     [Fact]
@@ -63,7 +58,7 @@ public class NetworkTests
     {
         Check(TwoKeys);
         Assert.Equal("application/x-pclist-import-complete", Host.Type(_host.Get("ApplyNetworkConf")));
-        Assert.Equal(Host.Csv(TwoKeys), File.ReadAllBytes(Pcdata("network.csv")));
+        Assert.Equal(Host.Csv(TwoKeys), File.ReadAllBytes(Host.Pcdata("network.csv")));
         Assert.Contains("<td class=\"t_line04 no_img\">1F</td><td class=\"t_line04 no_img\"></td><td class=\"t_line04 no_img\">yes</td>", _host.Text("CurrentNetworkConf"));
     }
 
@@ -82,7 +77,7 @@ public class NetworkTests
         Assert.Contains("<Value Name=\"IPアドレス無線\" Method=\"IPアドレス無線\">192.168.1.5</Value>", initial);
         Assert.Contains("<Value Name=\"Primary\">10.0.0.1</Value>", initial);
 
-        File.Delete(Pcdata("networklist.xml"));
+        File.Delete(Host.Pcdata("networklist.xml"));
         Assert.Equal("application/x-setup-noconf-error", Host.Type(_host.Get("SetupNWAgent?dst=" + Uri.EscapeDataString(dst))));
     }
 

@@ -28,11 +28,6 @@ public class PCListTests
         return Path.Combine(folder, "client", "data", hash + ".xml");
     }
 
-    static string Pcdata(string name)
-    {
-        return Path.Combine(Host.Folder, "pcdata", name);
-    }
-
     [Fact]
     public void CountPCListIsZeroWithoutPCs()
     {
@@ -45,7 +40,7 @@ public class PCListTests
     {
         var csv = Host.Csv(TwoPCs);
         _host.Post("ImportPCList", csv);
-        Assert.Equal(csv, File.ReadAllBytes(Pcdata("tmplist.csv")));
+        Assert.Equal(csv, File.ReadAllBytes(Host.Pcdata("tmplist.csv")));
     }
 
     [Fact]
@@ -54,7 +49,7 @@ public class PCListTests
         Host.Deploy();
         _host.Post("ImportPCList", Host.Csv(TwoPCs));
         Assert.Equal("application/x-pclist-import-ok", Host.Type(_host.Get("CheckPCList")));
-        Assert.True(File.Exists(Pcdata("tmp2list.csv")));
+        Assert.True(File.Exists(Host.Pcdata("tmp2list.csv")));
 
         var table = _host.Text("NewPCList");
         Assert.Contains(">SN001</td><td class=\"t_line04 no_img\" title=\"192.168.0.10\">", table);
@@ -72,7 +67,7 @@ public class PCListTests
         Host.ClientPath("");
         var answer = check(TwoPCs);
         Assert.Equal("application/x-pclist-import-error-noclient", Host.Type(answer));
-        Assert.False(File.Exists(Pcdata("tmplist.csv")));
+        Assert.False(File.Exists(Host.Pcdata("tmplist.csv")));
 
         Host.Deploy();
         Assert.Equal("application/x-pclist-import-none", Host.Type(_host.Get("CheckPCList")));
@@ -110,7 +105,7 @@ public class PCListTests
         Assert.Contains("<Value Name=\"Secondary\">10.0.0.2</Value>", data);
         Assert.True(File.Exists(DataFile(folder, "SN002")));
         Assert.Equal(new[] { "IPアドレス有線_0;IPアドレス有線", "DHCP有線_0;DHCP有線", "コンピューター名_0;コンピューター名", "DNSサーバー_0;DNSサーバー" },
-            File.ReadAllLines(Pcdata("items")));
+            File.ReadAllLines(Host.Pcdata("items")));
     }
 
     [Fact]
@@ -152,12 +147,12 @@ public class PCListTests
     {
         Host.Deploy();
         _host.ApplyPCList(TwoPCs);
-        File.WriteAllText(Pcdata("SN001.txt"), "");
+        File.WriteAllText(Host.Pcdata("SN001.txt"), "");
 
         Assert.Equal("IPアドレス有線\t192.168.0.10\r\nDHCP有線\tno\r\nコンピューター名\tPC-A\r\nDNSサーバー[Primary]\t10.0.0.1\r\nDNSサーバー[Secondary]\t10.0.0.2\r\n",
             _host.Text("PCRegisterAction?SerialNumber=SN001"));
         Assert.Equal("0", _host.Text("PCRegisterAction?SerialNumber=SN002"));
-        File.Delete(Pcdata("SN001.txt"));
+        File.Delete(Host.Pcdata("SN001.txt"));
     }
 
     [Fact]
