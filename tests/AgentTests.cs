@@ -33,7 +33,7 @@ public class AgentTests
 
         var dst = Path.Combine(share, "pc");
         Assert.Equal("application/x-setup-success", SetupAgent("?dst=" + Uri.EscapeDataString(dst)));
-        Assert.Equal(File.ReadAllText(Path.Combine(Host.Folder, "pcdata", "client", "methods.xml")), File.ReadAllText(Path.Combine(dst, "client", "methods.xml")));
+        Assert.Equal(File.ReadAllText(Path.Combine(Host.Pcdata("client"), "methods.xml")), File.ReadAllText(Path.Combine(dst, "client", "methods.xml")));
 
         var src = Util.FileUtil.GetTempPath();
         Directory.CreateDirectory(Path.Combine(src, "client"));

@@ -81,7 +81,7 @@ public class Host : IDisposable
     public static string Deploy()
     {
         var folder = Util.FileUtil.GetTempPath();
-        Util.FileUtil.CopyDirectory(Path.Combine(Folder, "pcdata", "client"), Path.Combine(folder, "client"));
+        Util.FileUtil.CopyDirectory(Pcdata("client"), Path.Combine(folder, "client"));
         ClientPath(folder);
         return folder;
     }
