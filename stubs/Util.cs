@@ -70,10 +70,10 @@ namespace Util
 
     public static class Ini
     {
-        /// <summary>The value of key in [section]; empty for a missing file, section or key.</summary>
+        /// <summary>The value of key in [section]; empty for a missing file, section or key. The file may be a Windows path.</summary>
         public static string Read(string section, string key, string filename)
         {
-            var entry = Entries(filename).FirstOrDefault(e => string.Equals(e.Item1, section, StringComparison.OrdinalIgnoreCase)
+            var entry = Entries(filename.Replace('\\', Path.DirectorySeparatorChar)).FirstOrDefault(e => string.Equals(e.Item1, section, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(e.Item2, key, StringComparison.OrdinalIgnoreCase));
             return entry == null ? string.Empty : entry.Item3;
         }

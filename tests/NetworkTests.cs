@@ -77,7 +77,6 @@ public class NetworkTests
         Assert.Contains("<Value Name=\"IPアドレス無線\" Method=\"IPアドレス無線\">192.168.1.5</Value>", initial);
         Assert.Contains("<Value Name=\"Primary\">10.0.0.1</Value>", initial);
 
-        File.Delete(Host.Pcdata("networklist.xml"));
         Assert.Equal("application/x-setup-noconf-error", Host.Type(_host.Get("SetupNWAgent?dst=" + Uri.EscapeDataString(dst))));
     }
 

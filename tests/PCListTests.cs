@@ -156,14 +156,17 @@ public class PCListTests
     }
 
     [Fact]
-    public void ClearPCListDeletesTheDataFiles()
+    public void ClearPCListDeletesTheDataFilesAndTheSavedList()
     {
         var folder = Host.Deploy();
         _host.ApplyPCList(TwoPCs);
+        File.WriteAllText(Host.Pcdata("SN001.txt"), "");
         _host.Get("ClearPCList");
 
         Assert.False(File.Exists(DataFile(folder, "SN001")));
         Assert.False(File.Exists(DataFile(folder, "SN002")));
         Assert.Equal("0", _host.Text("CountPCList"));
+        Assert.Equal("1", _host.Text("PCRegisterAction?SerialNumber=SN001"));
+        File.Delete(Host.Pcdata("SN001.txt"));
     }
 }
