@@ -206,7 +206,7 @@ namespace jp.co.belnoria.impl
             return true;
         }
 
-        private static bool IsUnderDirectory(string baseDir, string path)
+        internal static bool IsUnderDirectory(string baseDir, string path)
         {
             string root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             string full = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);

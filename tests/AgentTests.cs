@@ -30,6 +30,8 @@ public class AgentTests
         Assert.Equal("application/x-setup-null-error", SetupAgent(""));
         Assert.Equal("application/x-setup-notshared-error", SetupAgent("?dst=" + Uri.EscapeDataString(Util.FileUtil.GetTempPath())));
         Assert.Equal("application/x-setup-notshared-error", SetupAgent("?dst=" + Uri.EscapeDataString(Path.Combine(hidden, "pc"))));
+        Assert.Equal("application/x-setup-notshared-error", SetupAgent("?dst=" + Uri.EscapeDataString(Path.Combine(share, "..", "pc"))));
+        Assert.Equal("application/x-setup-notshared-error", SetupAgent("?dst=" + Uri.EscapeDataString(share + "x")));
 
         var dst = Path.Combine(share, "pc");
         Assert.Equal("application/x-setup-success", SetupAgent("?dst=" + Uri.EscapeDataString(dst)));

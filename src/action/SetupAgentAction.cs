@@ -46,7 +46,7 @@ namespace jp.co.belnoria.impl.action {
 
 				foreach (var share in list.Where(n => !n.Name.EndsWith("$")))
 				{
-					if (dst.ToLower().IndexOf(share.Path) == 0)
+					if (NetworkConfList.IsUnderDirectory(share.Path, dst))
 					{
 						isshared = true;
 						break;
