@@ -27,6 +27,11 @@ public class ExportTests
         Assert.Equal("SerialNumber,IPアドレス有線,DHCP有線,コンピューター名,DNSサーバー[Primary],DNSサーバー[Secondary],\n"
             + "SN001,192.168.0.10,no,PC-A,10.0.0.1,10.0.0.2,\nSN002,,yes,PC-B,10.0.0.1,,\n", _host.Download());
 
+        var file = PCListTests.DataFile(_folder, "SN002");
+        File.WriteAllText(file, File.ReadAllText(file).Replace("PC-B", "PC \"B\", 2F"));
+        _host.Get("ExportPCList");
+        Assert.Contains("\nSN002,,yes,\"PC \"\"B\"\", 2F\",10.0.0.1,,\n", _host.Download());
+
         File.Delete(Path.Combine(_folder, "client", "methods.xml"));
         Assert.Equal("application/x-iosinspector-noprog", Host.Type(_host.Get("ExportPCList")));
     }

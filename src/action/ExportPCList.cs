@@ -100,7 +100,7 @@ namespace jp.co.belnoria.impl.action {
                     foreach(var value in values)
                     {
                         var lineitem = string.Format("{0}[{1}],", title, value);
-	                    sb.AppendFormat(lineitem);
+	                    sb.Append(lineitem);
 
                         var item2 = string.Format("{0}[{1}]",eng, value);
                         itemlist.Add(item2);
@@ -112,11 +112,11 @@ namespace jp.co.belnoria.impl.action {
 
 			foreach (var d in dmanager.List().OrderBy(n => n.UUID))
 			{
-				sb.AppendFormat("{0},", d.UUID);
+				sb.AppendFormat("{0},", CsvCell(d.UUID));
 
                 foreach(var item in itemlist)
                 {
-                    sb.AppendFormat("{0},", d.Value(item));
+                    sb.AppendFormat("{0},", CsvCell(d.Value(item)));
                 }
 
 				sb.AppendLine();
@@ -137,6 +137,17 @@ namespace jp.co.belnoria.impl.action {
 
                 writer.Close();
             }
+        }
+
+        /// <summary>A CSV cell, quoted when the value holds a comma, a quote or a line break.</summary>
+        static string CsvCell(object value)
+        {
+            var text = Convert.ToString(value);
+            if (text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+            {
+                return text;
+            }
+            return "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         #endregion
