@@ -193,9 +193,9 @@ namespace jp.co.belnoria.impl
                     return false;
                 }
 
-                if (!Directory.Exists(outpath))
+                if (!Directory.Exists(Path.Combine(outpath, "data")))
                 {
-                    Directory.CreateDirectory(outpath);
+                    Directory.CreateDirectory(Path.Combine(outpath, "data"));
                 }
 
                 // 保存
