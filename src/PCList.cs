@@ -19,7 +19,7 @@ namespace jp.co.belnoria.impl
 {
 	/// <summary>
 	/// Serialized by DataContract with an empty namespace; only members marked DataMember survive
-	/// Save/Load, so the import error fields and the common flag are not persisted.
+	/// Save/Load, so the import error fields are not persisted.
 	/// </summary>
 	[DataContractAttribute(Namespace="")]
 	public class PCList
@@ -41,6 +41,7 @@ namespace jp.co.belnoria.impl
 		int _column;
 		string _serial;
 		string _data;
+		[DataMemberAttribute]
 		bool _common;
 
 		public string Keyname{ get { return _keyname; } }

@@ -70,7 +70,7 @@ namespace jp.co.belnoria.impl.device {
 			{
 				var hashstr = BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(item.UUID)));
 				var filename = Path.Combine(path, hashstr.Replace("-","") + ".xml");
-				if(File.Exists(filename))
+				if(removeFile && File.Exists(filename))
 				{
 					File.Delete(filename);
 				}
@@ -78,12 +78,14 @@ namespace jp.co.belnoria.impl.device {
 
 			{
 				var commonname = Path.Combine(path, PCDeviceManager.commonfile);
-                if (File.Exists(commonname))
+                if (removeFile && File.Exists(commonname))
                 {
                     File.Delete(commonname);
                 }
 			}
 
+			_devices.Clear();
+			_common = null;
             return true;
         }
 
