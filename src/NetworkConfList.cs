@@ -85,6 +85,11 @@ namespace jp.co.belnoria.impl
             // クライアントパスが間違っていていれば諦める
             string methodpath = Path.Combine(Application.GetProgramDirectory(), "pcdata", "client", "methods.xml");
             MethodXml methodxml = new MethodXml(methodpath);
+            if (!methodxml.Initialized)
+            {
+                _csvr = PCImportError.NotFound;
+                return false;
+            }
 
             using (TextFieldParser parser = new TextFieldParser(csvfile, Encoding.GetEncoding("Shift_JIS")))
             {

@@ -91,6 +91,10 @@ namespace jp.co.belnoria.impl
 
 			var methodfile = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "client", "methods.xml");
 			var methods = new MethodXml(methodfile);
+			if (!methods.Initialized) {
+				_csvr = PCImportError.NotFound;
+				return false;
+			}
 
 			using (TextFieldParser parser = new TextFieldParser(csvfile, Encoding.GetEncoding("Shift_JIS")))
 			{

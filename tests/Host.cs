@@ -86,6 +86,15 @@ public class Host : IDisposable
         return folder;
     }
 
+    /// <summary>Runs the action while the program's pcdata/client/methods.xml is missing.</summary>
+    public static void WithoutMethods(Action action)
+    {
+        var methods = Path.Combine(Pcdata("client"), "methods.xml");
+        File.Move(methods, methods + ".away");
+        try { action(); }
+        finally { File.Move(methods + ".away", methods); }
+    }
+
     /// <summary>Imports, checks and applies a PC list; the answer of ApplyPCList.</summary>
     public string ApplyPCList(params string[] lines)
     {

@@ -51,6 +51,7 @@ public class NetworkTests
         answer = Check("設定名,DHCP無線", "1F,maybe");
         Assert.Equal("application/x-pclist-import-error-invalid", Host.Type(answer));
         Assert.Equal("2", string.Join(",", answer.Headers.GetValues("ErrorColumn")));
+        Host.WithoutMethods(() => Assert.Equal("application/x-pclist-import-error", Host.Type(Check(TwoKeys))));
     }
 
     [Fact]

@@ -71,6 +71,7 @@ public class PCListTests
 
         Host.Deploy();
         Assert.Equal("application/x-pclist-import-none", Host.Type(_host.Get("CheckPCList")));
+        Host.WithoutMethods(() => Assert.Equal("application/x-pclist-import-error", Host.Type(check(TwoPCs))));
         Assert.Equal("application/x-pclist-import-error-count", Host.Type(check(new[] { "シリアル番号,DHCP有線", "SN1,yes,x" })));
         answer = check(new[] { "シリアル番号,DHCP有線", "SN1,yes", "SN1,no" });
         Assert.Equal("application/x-pclist-import-error-duplicatekey", Host.Type(answer));
