@@ -130,7 +130,7 @@ public class PCListTests
         var folder = Host.Deploy();
         _host.ApplyPCList(TwoPCs);
         var file = DataFile(folder, "SN002");
-        File.WriteAllText(file, File.ReadAllText(file).Replace("</Data>", "<Done>true</Done></Data>"));
+        File.WriteAllText(file, File.ReadAllText(file).Replace("</Data>", "<Done>true</Done><Inventory><ComputerName>&lt;b&gt;</ComputerName></Inventory></Data>"));
 
         var table = _host.Text("CurrentPCList");
         Assert.Contains("<th class=\"t_top\" width=\"180\" title=\"シリアル番号\">シリアル番号</th>", table);
@@ -138,9 +138,14 @@ public class PCListTests
         Assert.Contains("<td class=\"t_line01 no_img\">SN001</td><td class=\"t_line01 no_img\"></td><td class=\"t_line04 no_img\" title=\"192.168.0.10\">192.168.0.10</td>"
             + "<td class=\"t_line04 no_img\" title=\"no\">no</td><td class=\"t_line04 no_img\" title=\"PC-A\">PC-A</td>"
             + "<td class=\"t_line04 no_img\" title=\"10.0.0.1\">10.0.0.1</td><td class=\"t_line04 no_img\" title=\"10.0.0.2\">10.0.0.2</td>", table);
-        Assert.Contains("<td class=\"t_line02 no_img\">○</td><td class=\"t_line01 no_img\">SN002</td>", table);
+        Assert.Contains("<td class=\"t_line02 no_img\">○</td><td class=\"t_line01 no_img\">SN002</td><td class=\"t_line01 no_img\">&lt;b&gt;</td>", table);
         Assert.Equal("2", _host.Text("CountPCList"));
         Assert.Equal("1", _host.Text("CountDonePCList"));
+
+        Host.ClientPath(Util.FileUtil.GetTempPath());
+        var empty = _host.Get("CurrentPCList");
+        Assert.True(empty.IsSuccessStatusCode);
+        Assert.Equal("", Host.Body(empty));
     }
 
     [Fact]

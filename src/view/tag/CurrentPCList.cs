@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Net;
 
 using jp.co.belnoria.ios;
 using jp.co.belnoria.ios.device;
@@ -47,6 +48,10 @@ namespace jp.co.belnoria.impl.view.tag
             string methodpath = Path.Combine(WinDevice.GetClientDirectory(), "client", "methods.xml");
             
             MethodXml methodxml = new MethodXml(methodpath);
+            if (!methodxml.Initialized)
+            {
+                return "";
+            }
             List<string> dethods = new List<string>();
 
             foreach (string userdata in userdatas)
@@ -115,7 +120,7 @@ namespace jp.co.belnoria.impl.view.tag
 
                 foreach (string m in dethods)
                 {
-                    sb.AppendFormat("<td class=\"t_line04 no_img\" title=\"{0}\">{0}</td>", all.Value(m));
+                    sb.AppendFormat("<td class=\"t_line04 no_img\" title=\"{0}\">{0}</td>", WebUtility.HtmlEncode(Convert.ToString(all.Value(m))));
                 }
 
                 sb.AppendLine("</tr>");
@@ -125,12 +130,12 @@ namespace jp.co.belnoria.impl.view.tag
             {
                 sb.AppendLine("<tr>");
                 sb.AppendFormat("<td class=\"t_line02 no_img\">{0}</td>", info.IsChecked ? "○" : "");
-                sb.AppendFormat("<td class=\"t_line01 no_img\">{0}</td>", info.UUID);
-                sb.AppendFormat("<td class=\"t_line01 no_img\">{0}</td>", info.Name);
+                sb.AppendFormat("<td class=\"t_line01 no_img\">{0}</td>", WebUtility.HtmlEncode(info.UUID));
+                sb.AppendFormat("<td class=\"t_line01 no_img\">{0}</td>", WebUtility.HtmlEncode(info.Name));
 
                 foreach (string m in dethods)
                 {
-                    sb.AppendFormat("<td class=\"t_line04 no_img\" title=\"{0}\">{0}</td>", info.Value(m));
+                    sb.AppendFormat("<td class=\"t_line04 no_img\" title=\"{0}\">{0}</td>", WebUtility.HtmlEncode(Convert.ToString(info.Value(m))));
                 }
 
                 sb.AppendLine("</tr>");
