@@ -15,7 +15,7 @@ namespace jp.co.belnoria.impl
     [DataContract(Namespace = "")]
     public class NetworkConfList
     {
-        private const string xmlFile = @"pcdata\networklist.xml";
+        private static readonly string xmlFile = Path.Combine(Application.GetProgramDirectory(), @"pcdata\networklist.xml");
         
         [DataMember]
         Dictionary<string, Dictionary<string, string>> _contents;

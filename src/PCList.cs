@@ -25,10 +25,9 @@ namespace jp.co.belnoria.impl
 	public class PCList
 	{
 		/// <summary>
-		/// Relative path, so Save, Load and Clear resolve it against the current working directory,
-		/// while Save creates the pcdata folder under the program directory.
+		/// Under the program directory, where Save creates the pcdata folder.
 		/// </summary>
-		const string xmlFile = @"pcdata\pcList.xml";
+		static readonly string xmlFile = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata\pcList.xml");
 
 		[DataMemberAttribute]
 		Dictionary<string, List<Tuple<string,string>>> _contents;

@@ -9,7 +9,7 @@ namespace jp.co.belnoria.impl {
     {
         public static string GetClientDirectory()
         {
-			var filename = @".\conf\config.ini";
+			var filename = System.IO.Path.Combine(Util.Application.GetProgramDirectory(), @"conf\config.ini");
 			var section = "Windows";
 			var key = "clientPath";
 			var value = Util.Ini.Read(section,key,filename);

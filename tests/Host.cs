@@ -86,6 +86,14 @@ public class Host : IDisposable
         return folder;
     }
 
+    /// <summary>Runs the action with another current folder than the program's, as a host may start the program.</summary>
+    public static void FromOtherFolder(Action action)
+    {
+        Environment.CurrentDirectory = Path.GetTempPath();
+        try { action(); }
+        finally { Environment.CurrentDirectory = Folder; }
+    }
+
     /// <summary>Runs the action while the program's pcdata/client/methods.xml is missing.</summary>
     public static void WithoutMethods(Action action)
     {

@@ -79,6 +79,10 @@ public class NetworkTests
         Assert.Contains("<Value Name=\"Primary\">10.0.0.1</Value>", initial);
 
         Assert.Equal("application/x-setup-noconf-error", Host.Type(_host.Get("SetupNWAgent?dst=" + Uri.EscapeDataString(dst))));
+
+        Check(TwoKeys);
+        Host.FromOtherFolder(() => _host.Get("ApplyNetworkConf"));
+        Assert.Equal("application/x-setup-success", Host.Type(_host.Get("SetupNWAgent?dst=" + Uri.EscapeDataString(dst))));
     }
 
     [Fact]

@@ -152,7 +152,8 @@ public class PCListTests
     public void PCRegisterActionAnswersARegisteredPC()
     {
         Host.Deploy();
-        _host.ApplyPCList(TwoPCs);
+        _host.Get("ClearPCList");
+        Host.FromOtherFolder(() => _host.ApplyPCList(TwoPCs));
         File.WriteAllText(Host.Pcdata("SN001.txt"), "");
 
         Assert.Equal("IPアドレス有線\t192.168.0.10\r\nDHCP有線\tno\r\nコンピューター名\tPC-A\r\nDNSサーバー[Primary]\t10.0.0.1\r\nDNSサーバー[Secondary]\t10.0.0.2\r\n",
