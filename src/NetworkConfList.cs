@@ -22,7 +22,7 @@ namespace jp.co.belnoria.impl
         [DataMember]
         string _keyname;        //一行目の一列目
 
-        PCImportError _csvr;
+        PCImportError _importError;
 
         int _row, _column;
 
@@ -43,7 +43,7 @@ namespace jp.co.belnoria.impl
 
         public PCImportError ImportError
         {
-            get { return _csvr; }
+            get { return _importError; }
         }
 
         public int Row
@@ -78,7 +78,7 @@ namespace jp.co.belnoria.impl
 
             if (!File.Exists(csvfile))
             {
-                _csvr = PCImportError.NotFound;
+                _importError = PCImportError.NotFound;
                 return false;
             }
 
@@ -87,7 +87,7 @@ namespace jp.co.belnoria.impl
             MethodXml methodxml = new MethodXml(methodpath);
             if (!methodxml.Initialized)
             {
-                _csvr = PCImportError.NotFound;
+                _importError = PCImportError.NotFound;
                 return false;
             }
 
@@ -104,13 +104,13 @@ namespace jp.co.belnoria.impl
 
                     if (header.Length < 1)
                     {
-                        _csvr = PCImportError.NoHeader;
+                        _importError = PCImportError.NoHeader;
                         return false;
                     }
 
                     if (header.Length != header.Distinct().Count())
                     {
-                        _csvr = PCImportError.DuplicateHeader;
+                        _importError = PCImportError.DuplicateHeader;
                         return false;
                     }
 
@@ -125,14 +125,14 @@ namespace jp.co.belnoria.impl
 
                         if (fields.Length != header.Length)
                         {
-                            _csvr = PCImportError.Count;
+                            _importError = PCImportError.Count;
                             return false;
                         }
 
                         string key = fields[0];
                         if (_contents.ContainsKey(key))
                         {
-                            _csvr = PCImportError.DuplicateKey;
+                            _importError = PCImportError.DuplicateKey;
                             return false;
                         }
 
@@ -150,7 +150,7 @@ namespace jp.co.belnoria.impl
                             // メソッドの引数チェック
                             if (!methodxml.Validate(header[i], fields[i]))
                             {
-                                _csvr = PCImportError.InvalidFormat;
+                                _importError = PCImportError.InvalidFormat;
                                 return false;
                             }
 

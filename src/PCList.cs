@@ -35,7 +35,7 @@ namespace jp.co.belnoria.impl
 		[DataMemberAttribute]
 		string _keyname;
 
-		PCImportError _csvr;
+		PCImportError _importError;
 		int _row;
 		int _column;
 		string _serial;
@@ -54,7 +54,7 @@ namespace jp.co.belnoria.impl
 			return null;
 		}
 
-		public PCImportError ImportError { get { return _csvr; } }
+		public PCImportError ImportError { get { return _importError; } }
 		public int Row { get { return _row; } }
 		public int Column { get { return _column; } }
 		public string ErrorSerial { get { return _serial; } }
@@ -84,14 +84,14 @@ namespace jp.co.belnoria.impl
 
 			if (!File.Exists(csvfile))
 			{
-				_csvr = PCImportError.NotFound;
+				_importError = PCImportError.NotFound;
                 return false;
 			}
 
 			var methodfile = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "client", "methods.xml");
 			var methods = new MethodXml(methodfile);
 			if (!methods.Initialized) {
-				_csvr = PCImportError.NotFound;
+				_importError = PCImportError.NotFound;
 				return false;
 			}
 
@@ -107,7 +107,7 @@ namespace jp.co.belnoria.impl
 					// row is row 2.
 					_row++;
 					if (header.Length < 1) {
-						_csvr = PCImportError.NoHeader;
+						_importError = PCImportError.NoHeader;
 						return false;
 					}
 					// The header text of the key column becomes Keyname and is shown as the first
@@ -125,7 +125,7 @@ namespace jp.co.belnoria.impl
                         // import fails with Count.
                         if (fields.Length != header.Length)
 						{
-                            _csvr = PCImportError.Count;
+                            _importError = PCImportError.Count;
 							return false;
 						}
 
@@ -135,7 +135,7 @@ namespace jp.co.belnoria.impl
 						// fails as DuplicateKey rather than TooMany.
 						if (_contents.ContainsKey(serial))
 						{
-							_csvr = PCImportError.DuplicateKey;
+							_importError = PCImportError.DuplicateKey;
 							return false;
 						}
 
@@ -149,7 +149,7 @@ namespace jp.co.belnoria.impl
                         // set, any row that still has lines after it fails the import. A common
                         // row is accepted only when it is the last line of the file.
                         if (_common && parser.LineNumber > 1) {
-							_csvr = PCImportError.TooMany;
+							_importError = PCImportError.TooMany;
 							return false;
 						}
 
@@ -163,7 +163,7 @@ namespace jp.co.belnoria.impl
 								_column = i + 1;
 
 								if (!methods.Validate(header[i], fields[i])) {
-									_csvr = PCImportError.InvalidFormat;
+									_importError = PCImportError.InvalidFormat;
                                     _data = header[i];
 									return false;
 								}
@@ -179,11 +179,11 @@ namespace jp.co.belnoria.impl
 								var ip = values.Find(n => n.Item1 == "IPアドレス有線").Item2;
 								var dhcp = values.Find(n => n.Item1 == "DHCP有線").Item2;
 								if (string.IsNullOrEmpty(ip) && string.Compare(dhcp, "no", true) == 0) {
-									_csvr = PCImportError.Constraint;
+									_importError = PCImportError.Constraint;
 									_data = "0";
 									return false;
 								} else if (!string.IsNullOrEmpty(ip) && string.Compare(dhcp, "yes", true) == 0) {
-									_csvr = PCImportError.Constraint;
+									_importError = PCImportError.Constraint;
 									_data = "1";
 									return false;
 								}
@@ -196,11 +196,11 @@ namespace jp.co.belnoria.impl
 								var ip = values.Find(n => n.Item1 == "IPアドレス無線").Item2;
 								var dhcp = values.Find(n => n.Item1 == "DHCP無線").Item2;
 								if (string.IsNullOrEmpty(ip) && string.Compare(dhcp, "no", true) == 0) {
-									_csvr = PCImportError.Constraint;
+									_importError = PCImportError.Constraint;
 									_data = "0";
 									return false;
 								} else if (!string.IsNullOrEmpty(ip) && string.Compare(dhcp, "yes", true) == 0) {
-									_csvr = PCImportError.Constraint;
+									_importError = PCImportError.Constraint;
 									_data = "1";
 									return false;
 								}
