@@ -187,7 +187,7 @@ namespace jp.co.belnoria.impl
             return true;
         }
 
-        public bool Save2(string key, string outdir)
+        public bool SaveInitialFile(string key, string outdir)
         {
             // 保存ファイルの作成
             if (_contents.ContainsKey(key))

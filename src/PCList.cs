@@ -234,7 +234,7 @@ namespace jp.co.belnoria.impl
         /// removed, so a key gives 40 hex characters plus ".xml". It first removes any earlier
         /// common file.
         /// </summary>
-        public bool Save2()
+        public bool SaveDataFiles()
         {
             var clientDir = WinDevice.GetClientDirectory();
 
@@ -281,7 +281,7 @@ namespace jp.co.belnoria.impl
         /// Writes only the first entry to common.xml, then leaves the loop whether or not it wrote
         /// the item list.
         /// </summary>
-        public bool Save3()
+        public bool SaveCommonFile()
         {
             var clientDir = WinDevice.GetClientDirectory();
 

@@ -27,11 +27,11 @@ namespace jp.co.belnoria.impl.action
 
                     if (pclist.Common)
                     {
-                        pclist.Save3();
+                        pclist.SaveCommonFile();
                     }
                     else
                     {
-                        pclist.Save2();
+                        pclist.SaveDataFiles();
                     }
 
                     File.Delete(filepath);

@@ -56,7 +56,7 @@ namespace jp.co.belnoria.impl.action
 
                         FileUtil.CopyDirectory(Path.Combine(Application.GetProgramDirectory(), "pcdata", "client"), outpath);
 
-                        nwlist.Save2(key, dst);
+                        nwlist.SaveInitialFile(key, dst);
                     }
                 }
 
