@@ -53,7 +53,7 @@ namespace jp.co.belnoria.impl.action
 
             response.ContentType = "application/x-iosinspector-filename";
 
-            List<string> dethods = new List<string>();
+            List<string> getmethods = new List<string>();
             
             foreach (string userdata in userdatas)
             {
@@ -83,7 +83,7 @@ namespace jp.co.belnoria.impl.action
                 if (valuenames == null)
                 {
                     sb.AppendFormat("{0},", setmethod);
-                    dethods.Add(getmethod);
+                    getmethods.Add(getmethod);
                     continue;
                 }
 
@@ -92,7 +92,7 @@ namespace jp.co.belnoria.impl.action
                     sb.AppendFormat("{0},", setmethod);
 
                     string methodparam = string.Format("{0}[{1}]", getmethod, valuenames[0]);
-                    dethods.Add(methodparam);
+                    getmethods.Add(methodparam);
                     continue;
                 }
 
@@ -102,7 +102,7 @@ namespace jp.co.belnoria.impl.action
                     sb.AppendFormat(title);
 
                     string methodparam = string.Format("{0}[{1}]", getmethod, valuename);
-                    dethods.Add(methodparam);
+                    getmethods.Add(methodparam);
 
                 }
                 
@@ -114,11 +114,11 @@ namespace jp.co.belnoria.impl.action
 
             response.ContentEncoding = Encoding.UTF8;
 
-            string host = "networkconf.csv";
+            string filename = "networkconf.csv";
 
             using (MemoryStream stream = new MemoryStream())
             {
-                byte[] data = Encoding.UTF8.GetBytes(host);
+                byte[] data = Encoding.UTF8.GetBytes(filename);
                 stream.Write(data, 0, data.Length);
 
 

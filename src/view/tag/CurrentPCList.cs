@@ -52,7 +52,7 @@ namespace jp.co.belnoria.impl.view.tag
             {
                 return "";
             }
-            List<string> dethods = new List<string>();
+            List<string> getmethods = new List<string>();
 
             foreach (string userdata in userdatas)
             {
@@ -82,7 +82,7 @@ namespace jp.co.belnoria.impl.view.tag
                 if (valuenames == null)
                 {
                     sb.AppendFormat("<th class=\"t_top\" width=\"130\" title=\"{0}\">{0}</th>", setmethod);
-                    dethods.Add(getmethod);
+                    getmethods.Add(getmethod);
                     continue;
                 }
 
@@ -91,7 +91,7 @@ namespace jp.co.belnoria.impl.view.tag
                     sb.AppendFormat("<th class=\"t_top\" width=\"130\" title=\"{0}\">{0}</th>", setmethod);
 
                     string methodparam = string.Format("{0}[{1}]", getmethod, valuenames[0]);
-                    dethods.Add(methodparam);
+                    getmethods.Add(methodparam);
                     continue;
                 }
 
@@ -101,7 +101,7 @@ namespace jp.co.belnoria.impl.view.tag
                     sb.AppendFormat("<th class=\"t_top\" width=\"130\" title=\"{0}\">{0}</th>", title);
 
                     string methodparam = string.Format("{0}[{1}]", getmethod, valuename);
-                    dethods.Add(methodparam);
+                    getmethods.Add(methodparam);
 
                 }
                 
@@ -118,7 +118,7 @@ namespace jp.co.belnoria.impl.view.tag
                 sb.AppendFormat("<td class=\"t_line01 no_img\">すべて</td>");
                 sb.AppendFormat("<td class=\"t_line01 no_img\">-</td>");
 
-                foreach (string m in dethods)
+                foreach (string m in getmethods)
                 {
                     sb.AppendFormat("<td class=\"t_line04 no_img\" title=\"{0}\">{0}</td>", WebUtility.HtmlEncode(Convert.ToString(all.Value(m))));
                 }
@@ -133,7 +133,7 @@ namespace jp.co.belnoria.impl.view.tag
                 sb.AppendFormat("<td class=\"t_line01 no_img\">{0}</td>", WebUtility.HtmlEncode(info.UUID));
                 sb.AppendFormat("<td class=\"t_line01 no_img\">{0}</td>", WebUtility.HtmlEncode(info.Name));
 
-                foreach (string m in dethods)
+                foreach (string m in getmethods)
                 {
                     sb.AppendFormat("<td class=\"t_line04 no_img\" title=\"{0}\">{0}</td>", WebUtility.HtmlEncode(Convert.ToString(info.Value(m))));
                 }
