@@ -261,15 +261,15 @@ namespace jp.co.belnoria.impl
 					var xroot = xdoc.DocumentElement;
 					var nodelist = xroot.SelectNodes("/Data/Values/Value");
 
-					var hMethodList = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "items");
+					var itemsfile = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "items");
 					var list = new List<string>();
 					foreach (XmlElement elem in nodelist) {
 						var name = elem.GetAttribute("Method");
-						var inum = elem.GetAttribute("Number");
-						var line = string.Format("{0}_{1};{0}", name, inum);
+						var number = elem.GetAttribute("Number");
+						var line = string.Format("{0}_{1};{0}", name, number);
 						list.Add(line);
 					}
-					File.WriteAllLines(hMethodList, list);
+					File.WriteAllLines(itemsfile, list);
 
 					itemfile = false;
 				}
@@ -302,15 +302,15 @@ namespace jp.co.belnoria.impl
 				var xroot = xdoc.DocumentElement;
 				var nodelist = xroot.SelectNodes("/Data/Values/Value");
 
-				var hMethodList = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "items");
+				var itemsfile = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "items");
 				var list = new List<string>();
 				foreach (XmlElement elem in nodelist) {
 					var name = elem.GetAttribute("Method");
-					var inum = elem.GetAttribute("Number");
-					var line = string.Format("{0}_{1};{0}", name, inum);
+					var number = elem.GetAttribute("Number");
+					var line = string.Format("{0}_{1};{0}", name, number);
 					list.Add(line);
 				}
-				File.WriteAllLines(hMethodList, list);
+				File.WriteAllLines(itemsfile, list);
 
 				itemfile = false;
 				break;

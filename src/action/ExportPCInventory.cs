@@ -34,14 +34,14 @@ namespace jp.co.belnoria.impl.action
 			var sb = new System.Text.StringBuilder();
 
 			// ヘッダを取得しておく
-			var hcsv = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "CSV_header.csv");
-			sb.AppendLine(File.ReadAllText(hcsv));
+			var csvheaderpath = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "CSV_header.csv");
+			sb.AppendLine(File.ReadAllText(csvheaderpath));
 
-			var xslt2 = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "CSV_Inventory.xslt");
+			var xsltpath = Path.Combine(Util.Application.GetProgramDirectory(), @"pcdata", "CSV_Inventory.xslt");
 			foreach (var device in manager.List().OrderBy(n => n.UUID)) {
 				using (var stream = device.OpenStream())
 				{
-					var csv = Util.XML.XslTransformToString(stream, xslt2);
+					var csv = Util.XML.XslTransformToString(stream, xsltpath);
 					sb.AppendLine(csv);
 					stream.Close();
 				}
@@ -57,8 +57,8 @@ namespace jp.co.belnoria.impl.action
 				var filename = "inventory.csv";
 				using (var ms = new MemoryStream())
 				{
-					byte[] unicode = Encoding.UTF8.GetBytes(filename);
-					ms.Write(unicode, 0, unicode.Length);
+					byte[] buff = Encoding.UTF8.GetBytes(filename);
+					ms.Write(buff, 0, buff.Length);
 					ms.Position = 0;
 					ms.CopyTo(response.OutputStream);
 					ms.Close();

@@ -49,8 +49,8 @@ namespace jp.co.belnoria.impl.action {
 				fullitems = File.ReadAllLines(listFile);
 			}
 
-            var programPath = Path.Combine(WinDevice.GetClientDirectory(),"client", "methods.xml");
-            var xmlMethods = new MethodXml(programPath);
+            var methodpath = Path.Combine(WinDevice.GetClientDirectory(),"client", "methods.xml");
+            var xmlMethods = new MethodXml(methodpath);
 
             if(!xmlMethods.Initialized)
             {
@@ -92,8 +92,8 @@ namespace jp.co.belnoria.impl.action {
                     if(values.Count() == 1)
                     {
 	                    sb.AppendFormat("{0},", title);
-                        var item2 = string.Format("{0}[{1}]",eng, values[0]);
-                        itemlist.Add(item2);
+                        var methodparam = string.Format("{0}[{1}]",eng, values[0]);
+                        itemlist.Add(methodparam);
                         continue;
                     }
 
@@ -102,8 +102,8 @@ namespace jp.co.belnoria.impl.action {
                         var lineitem = string.Format("{0}[{1}],", title, value);
 	                    sb.Append(lineitem);
 
-                        var item2 = string.Format("{0}[{1}]",eng, value);
-                        itemlist.Add(item2);
+                        var methodparam = string.Format("{0}[{1}]",eng, value);
+                        itemlist.Add(methodparam);
                     }
                 }
             }

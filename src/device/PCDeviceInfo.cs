@@ -46,14 +46,14 @@ namespace jp.co.belnoria.impl.device {
 
 			foreach(XmlNode valuenode in valuenodes)
 			{
-				var key1 = valuenode.Attributes["Name"].InnerText;
-				var key2 = valuenode.Attributes["Number"].InnerText;
+				var name = valuenode.Attributes["Name"].InnerText;
+				var number = valuenode.Attributes["Number"].InnerText;
 
 				if(valuenode.HasChildNodes)
 				{
 					if(valuenode.FirstChild is XmlText)
 					{
-						var newkey = string.Format("{0}_{1}", key1, key2);
+						var newkey = string.Format("{0}_{1}", name, number);
 						var val = valuenode.InnerText;
 						if(!_values.ContainsKey(newkey))
 						{
@@ -64,7 +64,7 @@ namespace jp.co.belnoria.impl.device {
 					{
 						foreach(XmlElement item in valuenode.ChildNodes)
 						{
-							var newkey = string.Format("{0}_{2}[{1}]", key1, item.GetAttribute("Name"), key2);
+							var newkey = string.Format("{0}_{2}[{1}]", name, item.GetAttribute("Name"), number);
 							var val = item.InnerText;
 							if(!_values.ContainsKey(newkey))
 							{

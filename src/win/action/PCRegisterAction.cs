@@ -48,12 +48,12 @@ namespace jp.co.belnoria.impl.win.action
 				var list = PCList.Load();
 				if(list != null)
 				{
-					var rel = list.Values(serial);
-					if(rel != null)
+					var values = list.Values(serial);
+					if(values != null)
 					{
 						var sb = new StringBuilder();
 
-						foreach(var item in rel)
+						foreach(var item in values)
 						{
 							sb.AppendFormat("{0}\t{1}\r\n", item.Item1, item.Item2);
 						}
