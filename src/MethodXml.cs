@@ -46,16 +46,14 @@ namespace jp.co.belnoria.impl
                 return null;
             }
 
-            return nodes.OfType<XmlAttribute>().Select(n => n.InnerText.ToString()).ToArray();
+            return nodes.OfType<XmlAttribute>().Select(n => n.InnerText).ToArray();
         }
 
         public bool Validate(string methodparam, string input)
         {
-            string param = methodparam;
-
-            if (param.Contains('[') && param.Contains(']'))
+            if (methodparam.Contains('[') && methodparam.Contains(']'))
             {
-                string[] split = param.Split(new char[] { '[', ']' });
+                string[] split = methodparam.Split(new char[] { '[', ']' });
                 if (split.Count() > 1)
                 {
                     return Validate(split[0], split[1], input);

@@ -246,7 +246,7 @@ namespace jp.co.belnoria.impl
 			var commonfile = Path.Combine(datadir, "common.xml");
 			File.Delete(commonfile);
 
-			var sha1 = SHA1.Create();;
+			var sha1 = SHA1.Create();
 			bool itemfile = true;
 			foreach (var kv in _contents)
 			{
@@ -332,20 +332,16 @@ namespace jp.co.belnoria.impl
 			if (!File.Exists(file))
 			{
 				var xdoc = new XmlDocument();
-				XmlDeclaration xmldecl;
-				xmldecl = xdoc.CreateXmlDeclaration("1.0", "UTF-8", null);
-				XmlElement xroot;
-				xroot = xdoc.CreateElement("Data");
+				var xmldecl = xdoc.CreateXmlDeclaration("1.0", "UTF-8", null);
+				var xroot = xdoc.CreateElement("Data");
 				xdoc.AppendChild(xmldecl);
 
-				XmlElement ser;
-				ser = xdoc.CreateElement("Serial");
+				var ser = xdoc.CreateElement("Serial");
 				ser.InnerText = serial;
 				xroot.AppendChild(ser);
 
 				if (common) {
-					XmlElement com;
-					com = xdoc.CreateElement("Common");
+					var com = xdoc.CreateElement("Common");
 					com.InnerText = "true";
 					xroot.AppendChild(com);
 				}

@@ -65,7 +65,7 @@ namespace jp.co.belnoria.impl.action
                 string getmethod;
                 string setmethod;
 
-                if (userdata.Contains(";") == true)
+                if (userdata.Contains(";"))
                 {
                     string[] split = userdata.Split(';');
                     getmethod = split[0];

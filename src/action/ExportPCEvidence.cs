@@ -106,9 +106,7 @@ namespace jp.co.belnoria.impl.action {
             var filename = "設定結果.csv";
             using (var writer = new MemoryStream())
             {
-				var output = filename.ToString();
-
-				var buff = Encoding.UTF8.GetBytes(output);
+				var buff = Encoding.UTF8.GetBytes(filename);
                 writer.Write(buff, 0, buff.Length);
 
                 writer.Position = 0;

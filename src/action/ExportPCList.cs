@@ -39,7 +39,7 @@ namespace jp.co.belnoria.impl.action {
 
 			var sb = new StringBuilder();
 	
-			sb.AppendFormat("SerialNumber,");
+			sb.Append("SerialNumber,");
 
 			var listFile = Path.Combine(Util.Application.GetProgramDirectory(), "pcdata", "items");
 			var fullitems = new string[]{""};

@@ -54,7 +54,7 @@ namespace jp.co.belnoria.impl.action {
 				}
 			}
 
-			if(isshared == false)
+			if(!isshared)
 			{
 				response.ContentType = "application/x-setup-notshared-error";
 				return;

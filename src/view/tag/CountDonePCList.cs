@@ -20,7 +20,7 @@ namespace jp.co.belnoria.impl.view.tag
             IDeviceManager mgr = factory.newManager();
             mgr.UpdateAll();
 
-            return mgr.List().Where(n => n.IsChecked == true).Count().ToString();
+            return mgr.List().Where(n => n.IsChecked).Count().ToString();
         }
 
         #endregion

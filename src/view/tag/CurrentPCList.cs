@@ -64,7 +64,7 @@ namespace jp.co.belnoria.impl.view.tag
                 string getmethod;
                 string setmethod;
 
-                if (userdata.Contains(";") == true)
+                if (userdata.Contains(";"))
                 {
                     string[] split = userdata.Split(';');
                     getmethod = split[0];
@@ -114,9 +114,9 @@ namespace jp.co.belnoria.impl.view.tag
             if (all != null)
             {
                 sb.AppendLine("<tr>");
-                sb.AppendFormat("<td class=\"t_line02 no_img\">-</td>");
-                sb.AppendFormat("<td class=\"t_line01 no_img\">すべて</td>");
-                sb.AppendFormat("<td class=\"t_line01 no_img\">-</td>");
+                sb.Append("<td class=\"t_line02 no_img\">-</td>");
+                sb.Append("<td class=\"t_line01 no_img\">すべて</td>");
+                sb.Append("<td class=\"t_line01 no_img\">-</td>");
 
                 foreach (string m in getmethods)
                 {
