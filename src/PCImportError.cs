@@ -6,7 +6,7 @@ namespace jp.co.belnoria.impl
 		NotFound,           // ファイルがないか壊れているcsvファイル
         NoHeader,           // ヘッダ行が存在しない
 		/// <summary>
-		/// Duplicate, InvalidEnum: not raised by PCList.Init.
+		/// DuplicateHeader, InvalidEnum: not raised by PCList.Init.
 		/// </summary>
 		DuplicateHeader,    // ヘッダ行が重複
         Count,              // ヘッダ行の項目数が不一致
