@@ -198,9 +198,10 @@ namespace jp.co.belnoria.impl
                     return false;
                 }
 
-                if (!Directory.Exists(Path.Combine(outpath, "data")))
+                string datadir = Path.Combine(outpath, "data");
+                if (!Directory.Exists(datadir))
                 {
-                    Directory.CreateDirectory(Path.Combine(outpath, "data"));
+                    Directory.CreateDirectory(datadir);
                 }
 
                 // 保存
